@@ -1,0 +1,83 @@
+using System;
+using System.Runtime.InteropServices;
+using Streamer;
+
+namespace MediaTimer
+{
+    public class MediaTimer : IDisposable
+    {
+        /// <summary>
+        /// Asks for 1 ms timer resolution.
+        /// </summary>
+        private UInt32 targetResolution;
+        private UInt32 actualResolution;
+
+        private Streamer.ScreenCaptureStreamer streamer;
+        private MediaTimerDelegate del;
+        unsafe private void* timerQueueHandle = null;
+        unsafe private void* timerHandle = null;
+
+        public MediaTimer() {
+            this.targetResolution = 1;
+            this.actualResolution = 0;
+        }
+
+        /// <summary>
+        /// Releases the period only when one was granted, and resets it to 0 so a second call does
+        /// nothing.
+        /// </summary>
+        public void EndResolution() {
+            if (0 != actualResolution) {
+                // Must receive the same value that was passed to the matching timeBeginPeriod
+                // call.
+                Module1.timeEndPeriod(actualResolution);
+                actualResolution = 0;
+            }
+        }
+
+        public unsafe void SetExpireCallback(Streamer.ScreenCaptureStreamer streamer)
+        {
+
+            this.streamer = streamer;
+
+            this.timerHandle = null;
+
+
+        }
+
+        public void StopTimer() {
+            unsafe
+            {
+                void* timeQueueHandleLocal = this.timerQueueHandle;
+                // Does nothing unless both the queue and the timer handle are set.
+                if (timeQueueHandleLocal != null)
+                {
+                    void* timerHandleLocal = this.timerHandle;
+                    if (timerHandleLocal != null)
+                    {
+
+                        // cancel async callback
+                        Module1.DeleteTimerQueueTimer(timeQueueHandleLocal, timerHandleLocal, -1);
+
+                        //await block for timer to complete all queued callbacks
+                        Module1.DeleteTimerQueueEx(timerQueueHandle, -1);
+
+                        timerQueueHandle = null;
+                        timerHandle = null;
+                    }
+                }
+            }
+        }
+
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+    }
+}
