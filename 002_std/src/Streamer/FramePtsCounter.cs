@@ -1,3 +1,5 @@
+using System.Runtime.InteropServices;
+
 namespace Streamer
 {
     /// <summary>
@@ -7,6 +9,38 @@ namespace Streamer
     public class FramePtsCounter
     {
         unsafe FramePtsCounterInternal* _framePtsCounter;
+
+        public FramePtsCounter()
+        {
+            unsafe
+            {
+                _framePtsCounter = (FramePtsCounterInternal*)Marshal.AllocHGlobal(sizeof(FramePtsCounterInternal));
+                *_framePtsCounter = new FramePtsCounterInternal();
+            }
+        }
+
+        ~FramePtsCounter()
+        {
+            unsafe
+            {
+                Marshal.FreeHGlobal((System.IntPtr)_framePtsCounter);
+            }
+        }
+
+        /// <summary>
+        /// The pts of the next audio frame: one increment per frame counted so far, less the
+        /// capture latency, since captured sound reaches us that much after it was played.
+        /// </summary>
+        public long GetNextAudioPts()
+        {
+            unsafe
+            {
+                long pts = _framePtsCounter->audioFramesCounted * _framePtsCounter->audioIncrement
+                           - _framePtsCounter->audioCaptureLatency;
+                _framePtsCounter->audioFramesCounted++;
+                return pts;
+            }
+        }
 
         /// <summary>
         /// Writes straight into native memory, so the value is seen by native code that receives

@@ -52,6 +52,43 @@ namespace Streamer
         }
 
         /// <summary>
+        /// Sets up the native states and the connection to endpoint ("tcp://host:port"). Returns a
+        /// negative result when that fails, and the states stay null.
+        /// </summary>
+        public Int32 PrepareToStreamContent(string endpoint, StreamingConfig config)
+        {
+            CleanupEndpointString();
+            _convertedEndpointString = Marshal.StringToHGlobalAnsi(endpoint);
+            if (config.profilingEnabled)
+            {
+                _convertedProfileLogString = Marshal.StringToHGlobalAnsi(Environment.GetFolderPath(
+                    Environment.SpecialFolder.ApplicationData) + "/VirtualPuck/PROFILING_Streamer.csv");
+            }
+            _transportVersion = (byte)config.streamingMode;
+            _framePtsCounter.SetAudioCaptureLatency(config.audioCaptureLatency);
+
+            unsafe
+            {
+                VideoCaptureState* videoCaptureState;
+                OutputState* outputState;
+                int result = Module1.SSC_PrepareToStreamContent((sbyte*)_convertedEndpointString,
+                    (sbyte*)_convertedProfileLogString, _transportVersion, config,
+                    &videoCaptureState, &outputState, _logger);
+                if (result < 0)
+                {
+                    _logger.Error("SSC_PrepareToStreamContent returned {0}", result);
+                    return result;
+                }
+                _videoCaptureState = videoCaptureState;
+                _outputState = outputState;
+                // Audio pts count milliseconds, so one frame advances them by its duration.
+                _framePtsCounter.SetAudioIncrement(
+                    _outputState->audioFrameSize * 1000 / config.desiredAudioSamplingRate);
+                return result;
+            }
+        }
+
+        /// <summary>
         /// Returns -2 when the capture state is missing and -3 when the output state is missing.
         /// Otherwise it returns the native result.
         /// </summary>
