@@ -58,4 +58,9 @@ namespace VirtualPuck.Application
         void OnAudioEnabledChanged(System.Action<bool> handler);
         void UpdateAudioEnabled(bool audioEnabled);
     }
+
+    /// <summary>The module's own side of the worker pattern: the same members as IConnectionModule.</summary>
+    public interface IConnectionModuleInterface : IConnectionModule
+    {
+    }
 }

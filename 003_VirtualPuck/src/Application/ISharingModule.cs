@@ -30,4 +30,9 @@ namespace VirtualPuck.Application
         void DismissFinishedSharingReminder(bool flag);
         void SetStreamSizeFromScreenInfo(LocalScreenInfo screenInfo);
     }
+
+    /// <summary>The module's own side of the worker pattern: the same members as ISharingModule.</summary>
+    public interface ISharingModuleInterface : ISharingModule
+    {
+    }
 }

@@ -6,6 +6,8 @@ using VirtualPuck.Utils;
 
 namespace VirtualPuck.Config
 {
+    using Registry = Microsoft.Win32.Registry;
+
     /// <summary>
     /// Per-user settings kept as values under one subkey of HKEY_CURRENT_USER; every accessor opens
     /// the key, reads or writes one value, and closes it again.

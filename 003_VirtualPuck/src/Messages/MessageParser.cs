@@ -38,6 +38,8 @@ namespace VirtualPuck.Messages {
                     return JsonConvert.DeserializeObject<ServerNotification>(json);
                 case "confirm_connection":
                     return JsonConvert.DeserializeObject<ConfirmConnection>(json);
+                case "not_connected":
+                    return JsonConvert.DeserializeObject<NotConnected>(json);
                 // Unknown types are logged and yield null, so callers such as MessageChannel
                 // subscribers must expect a null message.
                 default:

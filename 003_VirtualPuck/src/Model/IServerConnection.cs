@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using VirtualPuck.Extensions;
 using VirtualPuck.Messages;
 using NLog;
 

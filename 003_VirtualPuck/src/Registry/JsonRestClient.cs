@@ -13,7 +13,7 @@ namespace VirtualPuck.Registry {
             var restClient = new RestClient {
                 Timeout = 4000
             };
-            restClient.BaseUrl = baseUrl;
+            restClient.BaseUrl = new System.Uri(baseUrl);
             var request = new RestRequest(Method.POST);
             request.Resource = resource;
             logger.Debug("Posting to baseUrl {0}/{1}: {2}", baseUrl, resource, jsonText);

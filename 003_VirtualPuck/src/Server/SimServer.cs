@@ -4,7 +4,7 @@ using VirtualPuck.Application.Data;
 using VirtualPuck.Messages;
 using VirtualPuck.Messages.Handlers;
 using VirtualPuck.Utils;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Collections.Generic;
 using NLog;
 using VirtualPuck.View;

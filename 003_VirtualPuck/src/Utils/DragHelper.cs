@@ -164,7 +164,7 @@ namespace VirtualPuck.Utils
                 if (pointedWindow == handle)
                 {
                     DragStarted = true;
-                    this.popupManager.CloseAndRemoveCurrentPopup(dragging: true);
+                    this.popupManager.CloseAndRemoveCurrentPopup(becauseClicked: false);
                     this.ShowSmokeScreen();
                     this.SetCursorToDrag();
                     this.snappingTimer.Start();

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Timers;
 using NLog;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace VirtualPuck.Utils
 {

@@ -1,4 +1,3 @@
-using ClassLibrary.Utils;
 using VirtualPuck.Application.Data;
 
 namespace VirtualPuck.Utils

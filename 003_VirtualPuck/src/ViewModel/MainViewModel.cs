@@ -518,7 +518,7 @@ namespace VirtualPuck.ViewModel
         /// </summary>
         public readonly ServerInfo defaultLoadingServerInfo = new ServerInfo()
         {
-            Name = Properties.Resources.FindingSoldeZos,
+            Name = Properties.Resources.FindingMediaScapes,
             Identifier = "_",
             Enabled = false
         };
@@ -745,6 +745,8 @@ namespace VirtualPuck.ViewModel
 
             WindowClickedCommand = new RelayCommand<Object>(HandleWindowClicked);
 
+            KeyDownCommand = new RelayCommand<Object>(HandleKeyDown);
+
 
             CloseWelcomeAndFindPasscodeCommand = new RelayCommand(CloseWelcomeAndFindPasscode);
 
@@ -934,6 +936,33 @@ namespace VirtualPuck.ViewModel
         /// Clicks inside a popup are ignored; only clicks outside raise OutsideOfPopupClicked,
         /// which can be used to close it.
         /// </summary>
+        /// <summary>
+        /// Digit keys type the code, Backspace deletes a digit and Enter submits the code.
+        /// </summary>
+        private void HandleKeyDown(Object source)
+        {
+            var args = source as System.Windows.Input.KeyEventArgs;
+            if (args == null) { return; }
+
+            var key = args.Key;
+            if (key >= System.Windows.Input.Key.D0 && key <= System.Windows.Input.Key.D9)
+            {
+                CodeEntryViewModel.AcceptDigit(key - System.Windows.Input.Key.D0);
+            }
+            else if (key >= System.Windows.Input.Key.NumPad0 && key <= System.Windows.Input.Key.NumPad9)
+            {
+                CodeEntryViewModel.AcceptDigit(key - System.Windows.Input.Key.NumPad0);
+            }
+            else if (key == System.Windows.Input.Key.Back)
+            {
+                CodeEntryViewModel.DeleteDigit();
+            }
+            else if (key == System.Windows.Input.Key.Enter && CodeEntryViewModel.SubmitCommand.CanExecute(null))
+            {
+                CodeEntryViewModel.SubmitCommand.Execute(null);
+            }
+        }
+
         private void HandleWindowClicked(Object source)
         {
             if (popupClickDetector.IsInPopup(source)) { return; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows;
 using GalaSoft.MvvmLight;
@@ -10,6 +11,8 @@ namespace VirtualPuck.ViewModel
 	public class QViewModelBase : ViewModelBase
 	{
         public RelayCommand CloseApplicationCommand { get; private set; }
+
+		public event PropertyChangingEventHandler PropertyChanging;
 
 		/// <summary>
 		/// The dispatcher must be captured before any CheckBeginInvokeOnUI call, and every view
