@@ -21,6 +21,9 @@ namespace VirtualPuck.Tests.Streamer
 
         public string Endpoint => "tcp://127.0.0.1:" + Port;
 
+        /// <summary>True when a sender waits to be accepted.</summary>
+        public bool Pending => client == null && listener.Pending();
+
         /// <summary>Reads one record: kind 1 is video, 2 is audio.</summary>
         public (byte Kind, long Pts, byte[] Payload) Read()
         {
@@ -44,6 +47,8 @@ namespace VirtualPuck.Tests.Streamer
             }
             catch (EndOfStreamException)
             {
+                client.Close();
+                client = null;
                 return true;
             }
             catch (IOException)
