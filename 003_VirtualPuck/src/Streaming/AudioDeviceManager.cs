@@ -24,7 +24,8 @@ namespace VirtualPuck.Streaming
             {
                 StartInfo = new ProcessStartInfo
                 {
-                    FileName = "AudioDriverSwitcher.exe",
+                    // The helper ships beside the program; Windows looks there first, Mono does not.
+                    FileName = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AudioDriverSwitcher.exe"),
                     Arguments = "/interactive",
                     CreateNoWindow = true,
                     UseShellExecute = false,
