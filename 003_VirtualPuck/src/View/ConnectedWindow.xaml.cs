@@ -54,6 +54,27 @@ namespace VirtualPuck.View
                             break;
                     }
                 };
+            // Hovering the window, its status panel and its sharing controls drives their view models.
+            MouseEnter += (sender, e) => ViewModel.ConnectedWindowViewModel.MouseOverWindowCommand.Execute(true);
+            MouseLeave += (sender, e) => ViewModel.ConnectedWindowViewModel.MouseOverWindowCommand.Execute(false);
+            ConnectionInfoPanel.MouseEnter += (sender, e) => ViewModel.ConnectedWindowViewModel.MouseOverStatusCommand.Execute(true);
+            ConnectionInfoPanel.MouseLeave += (sender, e) => ViewModel.ConnectedWindowViewModel.MouseOverStatusCommand.Execute(false);
+            SharingControls.MouseEnter += (sender, e) => ViewModel.SharingControlsViewModel.MouseOverCommand.Execute(true);
+            SharingControls.MouseLeave += (sender, e) => ViewModel.SharingControlsViewModel.MouseOverCommand.Execute(false);
+
+            // MainPresenter raises the finished-sharing reminder on the main view model.
+            ViewModel.PropertyChanged += (sender, eventArgs) =>
+            {
+                if (eventArgs.PropertyName != "FinishedSharingPopupVisible") return;
+                if (ViewModel.FinishedSharingPopupVisible)
+                {
+                    ShowFinishedSharingPopup();
+                }
+                else if (PopupManager.ActivePopupBinding?.Popup is FinishedSharingPopup)
+                {
+                    PopupManager.CloseAndRemoveCurrentPopupImmediately();
+                }
+            };
             // Popups read CurrentRegion for placement, so it starts at Top until SetLocation snaps
             // the window elsewhere.
             ViewModel.CurrentRegion = Region.Top;

@@ -40,8 +40,15 @@ namespace VirtualPuck.View
                     new MsInfoDiagnostics(new Config.UserData(), new MsInfoWrapper()).CaptureFullSystemInfoOnce();
                 }
             };
+            // The code entry takes key presses while this window is active.
+            Activated += (sender, e) => ViewModel.CodeEntryViewModel.IsActive = true;
+            Deactivated += (sender, e) => ViewModel.CodeEntryViewModel.IsActive = false;
             Closing += (sender, e) => ViewModel.WindowClosingCommand.Execute(e);
-            PreviewMouseDown += (sender, e) => ViewModel.WindowClickedCommand.Execute(e.OriginalSource);
+            PreviewMouseDown += (sender, e) =>
+            {
+                ViewModel.PopupManagerService.CloseAndRemoveCurrentPopup(becauseClicked: true);
+                ViewModel.WindowClickedCommand.Execute(e.OriginalSource);
+            };
             PreviewKeyDown += (sender, e) =>
             {
                 AppCloserHelper.CloseAppIfAltF4Pressed(e, DataContext);
@@ -120,19 +127,13 @@ namespace VirtualPuck.View
                     {
                         ShowPopup(new SettingsPopup(), SettingsButton, PopupSide.Left, new Point(0, SettingsButton.ActualHeight / 2));
                     }
-                    else
-                    {
-                        ViewModel.PopupManagerService.CloseAndRemovePopupIfShown(typeof(SettingsPopup));
-                    }
-                    break;
-                case "SettingsApplied":
-                    if (settings.SettingsApplied)
+                    else if (settings.SettingsApplied)
                     {
                         ShowPopup(new SettingsAppliedPopup(), SettingsButton, PopupSide.Left, new Point(0, SettingsButton.ActualHeight / 2));
                     }
                     else
                     {
-                        ViewModel.PopupManagerService.CloseAndRemovePopupIfShown(typeof(SettingsAppliedPopup));
+                        ViewModel.PopupManagerService.CloseAndRemovePopupIfShown(typeof(SettingsPopup));
                     }
                     break;
             }
