@@ -6,6 +6,7 @@ using VirtualPuck.Application;
 using VirtualPuck.Application.Data;
 using VirtualPuck.Config;
 using VirtualPuck.Model;
+using Xunit;
 
 namespace VirtualPuck.Tests.VirtualPuck
 {
@@ -38,6 +39,15 @@ namespace VirtualPuck.Tests.VirtualPuck
         public IAppFacade App => Program.App;
 
         public AppState State => Program.Get<AppState>();
+
+        /// <summary>Connects with code 1234 to the server peer, which answers with a client status.</summary>
+        public void ConnectTo(ServerPeer server, params int[] sharingTo)
+        {
+            App.ConnectToMediaScape(new Code { Value = "1234" });
+            Assert.NotNull(server.Next("connect_request"));
+            server.Send(new { message_type = "client_status", code = "1234", server_name = "Huddle 3", number_of_screens = 2, sharing_to_screens = sharingTo });
+            Assert.Equal("connected", Next());
+        }
 
         /// <summary>The next event the facade reported, or null after the timeout.</summary>
         public string Next(int timeoutMillis = 10000)

@@ -35,6 +35,15 @@ namespace VirtualPuck.Tests.VirtualPuck
         public readonly BlockingCollection<JObject> Requests = new BlockingCollection<JObject>();
         public Func<JObject, object> Answer = request => new { message_type = "unknown" };
 
+        /// <summary>A registry that places every code in the room that server plays.</summary>
+        public static RegistryPeer Locating(ServerPeer server)
+        {
+            return new RegistryPeer
+            {
+                Answer = request => new { message_type = "server_location", code = "1234", host = "127.0.0.1", port = server.Port }
+            };
+        }
+
         public RegistryPeer()
         {
             listener.Prefixes.Add("http://localhost:" + Port + "/");

@@ -16,8 +16,8 @@ namespace VirtualPuck.Tests.VirtualPuck
     /// </summary>
     public class SharingTests : IDisposable
     {
-        private readonly RegistryPeer registry = new RegistryPeer();
         private readonly ServerPeer server = new ServerPeer();
+        private readonly RegistryPeer registry;
         private readonly StreamReceiver stream = new StreamReceiver();
         private readonly UdpClient mouse = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         private readonly Client client;
@@ -25,16 +25,13 @@ namespace VirtualPuck.Tests.VirtualPuck
 
         public SharingTests()
         {
-            registry.Answer = request => new { message_type = "server_location", code = "1234", host = "127.0.0.1", port = server.Port };
+            registry = RegistryPeer.Locating(server);
             client = new Client(registry);
             client.App.OnSharingStatusChanged(screens => sharing.Add("sharing [" + string.Join(",", screens) + "]"));
             client.App.OnRemindFinishedSharing(remind => sharing.Add("remind " + remind));
             mouse.Client.ReceiveTimeout = 5000;
 
-            client.App.ConnectToMediaScape(new Code { Value = "1234" });
-            Assert.NotNull(server.Next("connect_request"));
-            Status();
-            Assert.Equal("connected", client.Next());
+            client.ConnectTo(server);
         }
 
         public void Dispose()

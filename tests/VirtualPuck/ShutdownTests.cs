@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using VirtualPuck.Application.Data;
 using Xunit;
 
 namespace VirtualPuck.Tests.VirtualPuck
@@ -17,16 +16,12 @@ namespace VirtualPuck.Tests.VirtualPuck
         [Fact]
         public void WhenConnectedTheServerIsAskedToDisconnectAndShutdownStandsARepeat()
         {
-            using (var registry = new RegistryPeer())
             using (var server = new ServerPeer())
+            using (var registry = RegistryPeer.Locating(server))
             {
-                registry.Answer = request => new { message_type = "server_location", code = "1234", host = "127.0.0.1", port = server.Port };
                 using (var client = new Client(registry))
                 {
-                    client.App.ConnectToMediaScape(new Code { Value = "1234" });
-                    Assert.NotNull(server.Next("connect_request"));
-                    server.Send(new { message_type = "client_status", code = "1234", server_name = "Huddle 3", number_of_screens = 1, sharing_to_screens = new int[0] });
-                    Assert.Equal("connected", client.Next());
+                    client.ConnectTo(server);
                     var steps = Watch(client);
 
                     client.App.BeginShutdown();

@@ -122,16 +122,12 @@ namespace VirtualPuck.Tests.VirtualPuck
         [Fact]
         public void StopAllSharingWithdrawsSharedAndAnticipatedScreens()
         {
-            using (var registry = new RegistryPeer())
             using (var server = new ServerPeer())
+            using (var registry = RegistryPeer.Locating(server))
             {
-                registry.Answer = request => new { message_type = "server_location", code = "1234", host = "127.0.0.1", port = server.Port };
                 using (var client = new Client(registry))
                 {
-                    client.App.ConnectToMediaScape(new Code { Value = "1234" });
-                    Assert.NotNull(server.Next("connect_request"));
-                    server.Send(new { message_type = "client_status", code = "1234", server_name = "Huddle 3", number_of_screens = 2, sharing_to_screens = new[] { 1 } });
-                    Assert.Equal("connected", client.Next());
+                    client.ConnectTo(server, 1);
                     client.App.StartSharingToScreen(2);
                     Assert.NotNull(server.Next("share_request"));
 
