@@ -35,7 +35,7 @@ namespace VirtualPuck.View
                 ShowInitialView();
                 ServiceLocator.Current.GetInstance<ISystemPowerManagerProxy>().ClaimScreen();
                 var registry = ServiceLocator.Current.GetInstance<Config.WindowsRegistryConfigStore>();
-                if (registry.HasCaptureSystemInfo() && registry.GetCaptureSystemInfo())
+                if (registry.GetCaptureSystemInfo())
                 {
                     new MsInfoDiagnostics(new Config.UserData(), new MsInfoWrapper()).CaptureFullSystemInfoOnce();
                 }
