@@ -77,7 +77,7 @@ namespace VirtualPuck.Tests.Streamer
         }
 
         [Fact]
-        public void AudioPtsAdvanceOneFrameAtATimeFromTheLatency()
+        public void AudioPtsAdvanceOneFrameAtATimeFromTheLatencyAndStartAgainWithEachStream()
         {
             using (var receiver = new StreamReceiver())
             {
@@ -88,6 +88,10 @@ namespace VirtualPuck.Tests.Streamer
                 Assert.Equal(20, counter.GetAudioIncrement());
                 Assert.Equal(new[] { -100L, -80L, -60L },
                     new[] { counter.GetNextAudioPts(), counter.GetNextAudioPts(), counter.GetNextAudioPts() });
+                streamer.EndStream();
+
+                Assert.Equal(0, streamer.PrepareToStreamContent(receiver.Endpoint, Config()));
+                Assert.Equal(-100L, counter.GetNextAudioPts());
                 streamer.EndStream();
             }
         }

@@ -84,6 +84,32 @@ namespace VirtualPuck.Tests.VirtualPuck
         }
 
         [Fact]
+        public void AfterTwoStartStreamingsOneStopStreamingLeavesNoMouseSenderRunning()
+        {
+            for (int screen = 1; screen <= 2; screen++)
+            {
+                client.App.StartSharingToScreen(screen);
+                Assert.NotNull(server.Next("share_request"));
+                StartStreaming("combined_av_v1");
+                IPEndPoint from = null;
+                mouse.Receive(ref from);
+            }
+            server.Send(new { message_type = "stop_streaming" });
+            Assert.True(stream.Closed());
+            while (mouse.Available > 0)
+            {
+                IPEndPoint from = null;
+                mouse.Receive(ref from);
+            }
+
+            var position = System.Windows.Forms.Cursor.Position;
+            System.Windows.Forms.Cursor.Position = new System.Drawing.Point(position.X + 10, position.Y + 10);
+            Assert.NotEqual(position, System.Windows.Forms.Cursor.Position);
+            Thread.Sleep(500);
+            Assert.Equal(0, mouse.Available);
+        }
+
+        [Fact]
         public void VideoOnlyStreamingSendsNoAudioAndSharingAgainWorks()
         {
             for (int round = 0; round < 2; round++)

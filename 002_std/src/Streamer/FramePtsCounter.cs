@@ -64,6 +64,12 @@ namespace Streamer
             }
         }
 
+        public void ResetAudioFramesCounted() {
+            unsafe {
+                _framePtsCounter->audioFramesCounted = 0;
+            }
+        }
+
         public int GetAudioIncrement() {
             unsafe {
                 return _framePtsCounter->audioIncrement;

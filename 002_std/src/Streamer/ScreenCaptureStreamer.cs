@@ -66,6 +66,7 @@ namespace Streamer
             }
             _transportVersion = (byte)config.streamingMode;
             _framePtsCounter.SetAudioCaptureLatency(config.audioCaptureLatency);
+            _framePtsCounter.ResetAudioFramesCounted();
 
             unsafe
             {

@@ -156,7 +156,9 @@ namespace VirtualPuck.Application
 
                 if (SendMouse)
                 {
-                    // A fresh service is built each time; StopStreaming stops and drops it.
+                    // A fresh service is built each time and the one it replaces is stopped;
+                    // StopStreaming stops and drops it.
+                    mousePositionService?.Stop();
                     mousePositionService = mousePositionServiceFactory.Build();
                     mousePositionService.Start(appState.MediaScapeAddress, mouseUdpPort);
                 }
