@@ -40,15 +40,14 @@ namespace VirtualPuck.Application
         }
 
         /// <summary>
-        /// The terminal item goes to the front, so queued work not yet started is dropped. When
-        /// called from the worker itself it skips the join, which would deadlock, and the loop
-        /// exits after the current action.
+        /// The terminal item goes to the back, so queued work still runs before the loop ends. When
+        /// called from the worker itself it skips the join, which would deadlock.
         /// </summary>
         public void Stop(int timeoutMillis = 2000)
         {
             if (thread.IsAlive)
             {
-                workQueue.Prepend(new WorkItem { Terminal = true });
+                workQueue.Enqueue(new WorkItem { Terminal = true });
 
                 if (thread != Thread.CurrentThread)
                 {
