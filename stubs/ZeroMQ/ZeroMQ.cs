@@ -20,9 +20,14 @@ namespace ZeroMQ
     {
     }
 
-    /// <summary>NetMQ keeps no context object; this one only makes sockets.</summary>
+    /// <summary>
+    /// NetMQ keeps no context object; this one makes sockets and keeps their inproc names its own,
+    /// as a clrzmq context does, by prefixing them with an id unique to it.
+    /// </summary>
     public class ZmqContext : IDisposable
     {
+        private readonly string inprocPrefix = "inproc://" + Guid.NewGuid() + "/";
+
         public static ZmqContext Create()
         {
             return new ZmqContext();
@@ -32,9 +37,9 @@ namespace ZeroMQ
         {
             switch (type)
             {
-                case SocketType.DEALER: return new ZmqSocket(new DealerSocket());
-                case SocketType.PULL: return new ZmqSocket(new PullSocket());
-                default: return new ZmqSocket(new PushSocket());
+                case SocketType.DEALER: return new ZmqSocket(new DealerSocket(), inprocPrefix);
+                case SocketType.PULL: return new ZmqSocket(new PullSocket(), inprocPrefix);
+                default: return new ZmqSocket(new PushSocket(), inprocPrefix);
             }
         }
 
@@ -46,10 +51,17 @@ namespace ZeroMQ
     public class ZmqSocket : IDisposable
     {
         internal readonly NetMQSocket Socket;
+        private readonly string inprocPrefix;
 
-        internal ZmqSocket(NetMQSocket socket)
+        internal ZmqSocket(NetMQSocket socket, string inprocPrefix)
         {
             Socket = socket;
+            this.inprocPrefix = inprocPrefix;
+        }
+
+        private string OwnEndpoint(string endpoint)
+        {
+            return endpoint.StartsWith("inproc://") ? inprocPrefix + endpoint.Substring("inproc://".Length) : endpoint;
         }
 
         /// <summary>Raised by Poller.Poll when a message is waiting.</summary>
@@ -57,12 +69,12 @@ namespace ZeroMQ
 
         public void Connect(string endpoint)
         {
-            Socket.Connect(endpoint);
+            Socket.Connect(OwnEndpoint(endpoint));
         }
 
         public void Bind(string endpoint)
         {
-            Socket.Bind(endpoint);
+            Socket.Bind(OwnEndpoint(endpoint));
         }
 
         public void Send(string message, Encoding encoding)

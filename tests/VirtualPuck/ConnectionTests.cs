@@ -78,7 +78,7 @@ namespace VirtualPuck.Tests.VirtualPuck
         }
 
         [Fact]
-        public void AFullRoomReportsItsUserLimitAndNoTimeout()
+        public void AFullRoomReportsItsUserLimitAndNoTimeoutAndTheSameCodeConnectsLater()
         {
             client.App.ConnectToMediaScape(new Code { Value = "1234" });
             Assert.NotNull(server.Next("connect_request"));
@@ -86,6 +86,7 @@ namespace VirtualPuck.Tests.VirtualPuck
 
             Assert.Equal("user limit 6", client.Next());
             Assert.Null(client.Next(ConnectionModule.ConnectTimeoutMillis + 1000));
+            Connect();
         }
 
         [Fact]
