@@ -14,7 +14,8 @@ namespace VirtualPuck
     public class App 
     {
         /// <summary>
-        /// Runs once, before the first use of App.
+        /// Runs once, when GeneratedApplication.Main looks App up in app.xaml's resources, before
+        /// the first window opens.
         /// </summary>
         static App()
         {

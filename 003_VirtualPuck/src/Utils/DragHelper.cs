@@ -286,6 +286,7 @@ namespace VirtualPuck.Utils
 
         public void SnapToEdge(Region region, double position)
         {
+            this.mainViewModel.CurrentRegion = region;
             this.OnUIThread(() =>
             {
                 // UpdateLayout makes ActualWidth and ActualHeight current before they are used.

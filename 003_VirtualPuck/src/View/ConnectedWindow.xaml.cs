@@ -166,13 +166,16 @@ namespace VirtualPuck.View
             };
 
             // This is set before showing, so the ShouldShowSharingPopover handler neither opens a
-            // share popup over this one nor closes it. It is not reset here.
+            // share popup over this one nor closes it. It is reset when the popup closes below.
             ViewModel.ConnectedAndShareViewModel.DisplayYouAreConnectedMessage = true;
             PopupManager.ShowPopup(popupBinding);
             // After ConnectedTransitionDuration milliseconds this closes any shown
             // ConnectedAndSharePopup, including a share popup opened in the meantime.
-            LaterOnUIThread(ViewModel.ConnectedWindowViewModel.ConnectedTransitionDuration, 
-                () => PopupManager.CloseAndRemovePopupIfShown(typeof(ConnectedAndSharePopup)));
+            LaterOnUIThread(ViewModel.ConnectedWindowViewModel.ConnectedTransitionDuration, () =>
+            {
+                PopupManager.CloseAndRemovePopupIfShown(typeof(ConnectedAndSharePopup));
+                ViewModel.ConnectedAndShareViewModel.DisplayYouAreConnectedMessage = false;
+            });
         }
 
         void ShowSharePopup()
@@ -191,6 +194,8 @@ namespace VirtualPuck.View
                     Strategy = PopupBindingStrategy.RegionBased,
                     Anchor = ConnectionInfoPanel,
                     AnchorSide = PopupSide.Left,
+                    ShowAnimation = FindResource("FadeInAnimation") as Storyboard,
+                    HideAnimation = FindResource("FadeOutAnimation") as Storyboard,
                     AnchorPoints = new System.Collections.Generic.Dictionary<PopupSide, Point>()
                         {
                             {PopupSide.Bottom, new Point(ConnectionInfoPanel.ActualWidth/2, ConnectionInfoPanel.ActualHeight)},
@@ -217,6 +222,8 @@ namespace VirtualPuck.View
                     Anchor = CloseShareScreen,
                     Strategy = PopupBindingStrategy.RegionBased,
                     AnchorSide = PopupSide.Bottom,
+                    ShowAnimation = FindResource("FadeInAnimation") as Storyboard,
+                    HideAnimation = FindResource("FadeOutAnimation") as Storyboard,
                     AnchorPoints = new System.Collections.Generic.Dictionary<PopupSide, Point>()
                         {
                             {PopupSide.Bottom, new Point(CloseShareScreen.ActualWidth/2, CloseShareScreen.ActualHeight)},

@@ -262,6 +262,7 @@ namespace VirtualPuck.ViewModel
                     // see a different connected state.
                     SharingControlsViewModel.Connected = value;
                     RaisePropertyChanged(ConnectedPropertyName);
+                    DisconnectCommand.RaiseCanExecuteChanged();
                     // Only leaving the connected state resets the button text; connecting text is
                     // managed by Connecting.
                     if (!connected)
@@ -933,10 +934,6 @@ namespace VirtualPuck.ViewModel
         #endregion Methods
 
         /// <summary>
-        /// Clicks inside a popup are ignored; only clicks outside raise OutsideOfPopupClicked,
-        /// which can be used to close it.
-        /// </summary>
-        /// <summary>
         /// Digit keys type the code, Backspace deletes a digit and Enter submits the code.
         /// </summary>
         private void HandleKeyDown(Object source)
@@ -963,6 +960,10 @@ namespace VirtualPuck.ViewModel
             }
         }
 
+        /// <summary>
+        /// Clicks inside a popup are ignored; only clicks outside raise OutsideOfPopupClicked,
+        /// which can be used to close it.
+        /// </summary>
         private void HandleWindowClicked(Object source)
         {
             if (popupClickDetector.IsInPopup(source)) { return; }

@@ -33,6 +33,8 @@ namespace XamlGeneratedNamespace {
         public static void Main() {
             GeneratedApplication app = new GeneratedApplication();
             app.InitializeComponent();
+            // Looking App up creates it, so its static constructor runs before the first window.
+            app.FindResource("App");
             app.Run();
         }
     }
