@@ -59,6 +59,7 @@ namespace AudioDriverSwitcher
 
         private IDisposable volumeChangedSubscription;
         private IDisposable muteChangedSubscription;
+        private IDisposable sessionCreatedSubscription;
 
         public DriverSwitcher()
         {
@@ -67,14 +68,14 @@ namespace AudioDriverSwitcher
         }
 
         /// <summary>
-        /// Overwrites any earlier stored id. With no active default playback device the file is
-        /// left as it was.
+        /// Overwrites any earlier stored id. With no active default playback device, or with the VP
+        /// device as the default, the file is left as it was.
         /// </summary>
         public void StoreDefault()
         {
             logger.Debug("Storing current default audio device to [{0}]", FileLocation);
             CoreAudioDevice d = audioController.GetPlaybackDevices(AudioSwitcher.AudioApi.DeviceState.Active)
-                                               .FirstOrDefault(o => o.IsDefaultDevice);
+                                               .FirstOrDefault(o => o.IsDefaultDevice && o.InterfaceName != VpDeviceName);
             if (d != null)
             {
                 logger.Debug("Got device: [{0}] with id [{1}]", d.FullName, d.Id);
@@ -105,15 +106,15 @@ namespace AudioDriverSwitcher
                                                              AudioSwitcher.AudioApi.DeviceState.Unplugged |
                                                              AudioSwitcher.AudioApi.DeviceState.Disabled |
                                                              AudioSwitcher.AudioApi.DeviceState.NotPresent);
-                    logger.Debug("Restoring default user device of [{0}] with id [{1}]", d.FullName, d.Id);
+                    logger.Debug("Restoring default user device of [{0}] with id [{1}]", d?.FullName, id);
                     // Short-circuit order matters: SetAsDefaultCommunications runs only in
                     // InstallationMode and only after SetAsDefault succeeded.
                     bool success = d != null && d.SetAsDefault() && (!InstallationMode || d.SetAsDefaultCommunications());
                     if (!success)
                     {
                         throw new DriverSwitcherException(
-                            String.Format("Failed to restore default user device of [{0}] with id [{1}]", d.FullName,
-                                          d.Id));
+                            String.Format("Failed to restore default user device of [{0}] with id [{1}]", d?.FullName,
+                                          id));
                     }
 
                     // The file is deleted only after a successful switch, so a failed restore can
@@ -177,7 +178,7 @@ namespace AudioDriverSwitcher
                         "VP Session not found. Creating subscription to sync volume settings in case the session is created later...");
                     // The session may appear only after playback starts. The handler ignores later
                     // sessions once volume callbacks exist, so syncing happens only once.
-                    device.SessionController.SessionCreated.Subscribe(
+                    sessionCreatedSubscription = device.SessionController.SessionCreated.Subscribe(
                         s =>
                             {
                                 if (s.DisplayName.Contains(VpSessionName) && volumeChangedSubscription == null)
@@ -192,7 +193,7 @@ namespace AudioDriverSwitcher
             else
             {
                 device = GetUserDevice();
-                vpSession = device.SessionController.FirstOrDefault(s => s.DisplayName.Contains(VpSessionName));
+                vpSession = device?.SessionController.FirstOrDefault(s => s.DisplayName.Contains(VpSessionName));
 
                 throw new DriverSwitcherException("Failed to set VP device as default");
             }
@@ -275,6 +276,11 @@ namespace AudioDriverSwitcher
             {
                 muteChangedSubscription.Dispose();
                 muteChangedSubscription = null;
+            }
+            if (sessionCreatedSubscription != null)
+            {
+                sessionCreatedSubscription.Dispose();
+                sessionCreatedSubscription = null;
             }
             logger.Debug("Destroyed volume and mute callbacks");
         }

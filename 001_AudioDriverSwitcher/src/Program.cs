@@ -48,9 +48,10 @@ namespace AudioDriverSwitcher
 
         private static int Run(string[] args)
         {
+            DriverSwitcher switcher = null;
             try
             {
-                var switcher = new DriverSwitcher();
+                switcher = new DriverSwitcher();
 
                 // Commands are case-insensitive. A wrong argument count throws ArgumentException,
                 // which is mapped to -3 below.
@@ -82,6 +83,7 @@ namespace AudioDriverSwitcher
             } catch (Exception) {
                 return -3;
             } finally {
+                ((IDisposable)switcher)?.Dispose();
                 logger.Info("Exiting.");
             }
         }

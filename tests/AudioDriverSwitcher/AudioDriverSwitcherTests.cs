@@ -55,9 +55,12 @@ namespace VirtualPuck.Tests.AudioDriverSwitcher
         {
             using (var process = switcher.Start("/interactive"))
             {
-                process.StandardInput.WriteLine("prepare-to-share");
-                Assert.Equal("OK Set sharing device", process.StandardOutput.ReadLine());
-                Assert.True(File.Exists(switcher.StoredFile));
+                for (int i = 0; i < 2; i++)
+                {
+                    process.StandardInput.WriteLine("prepare-to-share");
+                    Assert.Equal("OK Set sharing device", process.StandardOutput.ReadLine());
+                }
+                Assert.Equal(UserDeviceId, File.ReadAllText(switcher.StoredFile));
 
                 Assert.StartsWith("ABORT Did not receive a signal", process.StandardOutput.ReadLine());
                 Assert.True(process.WaitForExit(5000));

@@ -1,8 +1,10 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using MouseInfo;
 using NLog;
 using Streamer;
+using VirtualPuck.Streaming;
 using Xunit;
 
 namespace VirtualPuck.Tests.Streamer
@@ -94,6 +96,30 @@ namespace VirtualPuck.Tests.Streamer
                 Assert.Equal(-100L, counter.GetNextAudioPts());
                 streamer.EndStream();
             }
+        }
+
+        [Fact]
+        public void AnAudioFrameHandedOutKeepsItsBytesWhileTheRingIsRefilled()
+        {
+            var ring = new AudioRingBuffer(streamer.GetFramePtsCounter());
+            ring.AllocateBuffers(4, 2);
+            ring.Enabled = true;
+
+            ring.Write(new byte[] { 1, 2, 3, 4 }, 4);
+            var frame = ring.ReadFrame();
+            ring.Write(new byte[] { 5, 6, 7, 8, 9, 10, 11, 12 }, 8);
+
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, frame.Buffer);
+            Assert.Equal(new byte[] { 5, 6, 7, 8 }, ring.ReadFrame().Buffer);
+        }
+
+        [Fact]
+        public void TheCursorTypeIsReadAndTheProviderStandsASecondDispose()
+        {
+            var provider = new MouseInfoProvider();
+            Assert.Equal(CursorIconType.Arrow, provider.GetCursorIconType());
+            provider.Dispose();
+            provider.Dispose();
         }
     }
 }

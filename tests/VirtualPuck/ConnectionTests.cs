@@ -2,6 +2,7 @@ using System;
 using VirtualPuck.Application;
 using VirtualPuck.Application.Data;
 using VirtualPuck.Config;
+using VirtualPuck.Messages;
 using Xunit;
 
 namespace VirtualPuck.Tests.VirtualPuck
@@ -67,9 +68,13 @@ namespace VirtualPuck.Tests.VirtualPuck
         [Fact]
         public void NoAnswerFromTheRoomOrTheRegistryFailsToConnect()
         {
-            client.App.ConnectToMediaScape(new Code { Value = "1234" });
-            Assert.NotNull(server.Next("connect_request"));
+            for (int attempt = 0; attempt < 2; attempt++)
+            {
+                client.App.ConnectToMediaScape(new Code { Value = "1234" });
+                Assert.NotNull(server.Next("connect_request"));
+            }
             Assert.Equal("failed to connect", client.Next(ConnectionModule.ConnectTimeoutMillis + 3000));
+            Assert.Null(client.Next(1000));
             Assert.Equal("", client.State.MediaScapeAddress);
 
             registry.Dispose();
@@ -126,13 +131,18 @@ namespace VirtualPuck.Tests.VirtualPuck
         [Fact]
         public void TheUserDisconnectsAndTheConnectionClosesWithinTwoSeconds()
         {
+            int offset = -1;
+            client.App.OnScreenOffsetChanged(n => offset = n);
             Connect();
+            server.Send(new { message_type = "client_status", code = "1234", server_name = "Huddle 3", number_of_screens = 2, screen_offset = 2, sharing_to_screens = new int[0] });
+            Assert.True(Client.Eventually(() => offset == 2));
             client.App.DisconnectFromMediaScape();
 
             Assert.NotNull(server.Next("disconnect"));
             Assert.Equal("disconnected", client.Next(3000));
             Assert.False(client.State.Connected);
             Assert.Null(client.State.Code);
+            Assert.Equal(0, offset);
         }
 
         [Theory]
@@ -157,6 +167,10 @@ namespace VirtualPuck.Tests.VirtualPuck
 
             client.App.LoadServerList();
             Assert.Equal("servers Huddle 3=h3,Lab=lab", client.Next());
+            string json = "{\"message_type\":\"server_list\",\"servers\":[{\"name\":\"Lab\",\"id\":\"lab\"}]}";
+            IVirtualPuckMessage list = new MessageParser().ParseJson(json), again = new MessageParser().ParseJson(json);
+            Assert.Equal((list, list.GetHashCode()), (again, again.GetHashCode()));
+            Assert.False(new ServerList().Equals(list));
 
             client.App.DisplayCodeForServer("lab");
             Assert.Equal("list_servers", (string)registry.Requests.Take()["message_type"]);

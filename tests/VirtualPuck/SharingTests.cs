@@ -107,6 +107,7 @@ namespace VirtualPuck.Tests.VirtualPuck
             Assert.NotEqual(position, System.Windows.Forms.Cursor.Position);
             Thread.Sleep(500);
             Assert.Equal(0, mouse.Available);
+            client.Program.Get<MousePositionServiceFactory>().Build().Dispose();
         }
 
         [Fact]

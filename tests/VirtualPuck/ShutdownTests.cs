@@ -26,10 +26,15 @@ namespace VirtualPuck.Tests.VirtualPuck
 
                     client.App.BeginShutdown();
                     Assert.NotNull(server.Next("disconnect"));
-                    Assert.Equal(new[] { "shutting down", "shutdown" }, steps.ToArray());
+                    Assert.Equal("shutting down", steps.Take());
+                    Assert.False(steps.TryTake(out _, 500));
+                    server.Send(new { message_type = "disconnect" });
+                    Assert.True(steps.TryTake(out string done, 5000));
+                    Assert.Equal("shutdown", done);
+                    Assert.False(steps.TryTake(out _, 500));
 
                     client.App.BeginShutdown();
-                    Assert.Equal(4, steps.Count);
+                    Assert.Equal(2, steps.Count);
                 }
             }
         }

@@ -1,5 +1,6 @@
 using VirtualPuck.Application;
 using VirtualPuck.Config;
+using VirtualPuck.Streaming;
 using Xunit;
 
 namespace VirtualPuck.Tests.VirtualPuck
@@ -33,6 +34,24 @@ namespace VirtualPuck.Tests.VirtualPuck
             restarted.Get<IAppWorker>().Stop();
 
             Assert.Equal((false, true, first.ClientId), second);
+        }
+
+        [Fact]
+        public void AKeyFrameSettingReadsTheSameUnderADecimalCommaCulture()
+        {
+            var program = new Program(sim: true);
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\\__testing__VirtualPuck")
+                .SetValue(WindowsRegistryConfigStore.StreamingKeyFrameSecondsKey, "0.5");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(0.5, program.Get<StreamingConfigBuilder>().GetStreamingConfig().keyFrameSeconds);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

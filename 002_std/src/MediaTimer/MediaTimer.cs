@@ -71,6 +71,8 @@ namespace MediaTimer
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
+            StopTimer();
+            EndResolution();
         }
 
         public void Dispose()

@@ -65,12 +65,16 @@ namespace MouseInfo
         }
 
         /// <summary>
-        /// The native block is freed only on the disposing path; finalization does not free it.
+        /// The native block is freed only on the disposing path; finalization does not free it. The
+        /// pointer is cleared, so a second Dispose frees nothing.
         /// </summary>
         protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             if (disposing)
+            {
                 Module1.free(info);
+                info = null;
+            }
         }
 
         public void Dispose()

@@ -122,10 +122,9 @@ namespace VirtualPuck.Application
                 OnDisconnected(HandleDisconnectWhenShuttingDown);
 
                 Logger.Debug("Invoking DisconnectFromMediaScape");
+                // Shutdown runs once the disconnect arrives, from the server or from the module's
+                // 2000 ms disconnect timeout.
                 connectionModule.DisconnectFromMediaScape();
-                // Shutdown also runs right away, so when the disconnect response later arrives
-                // DoShutdown runs a second time; everything it calls must tolerate a repeat.
-                DoShutdown();
             } else
             {
                 Logger.Info("Not connected, so jumping straight to final shutdown.");

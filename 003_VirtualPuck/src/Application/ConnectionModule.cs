@@ -179,8 +179,8 @@ namespace VirtualPuck.Application
 
         private void ScheduleConnectTimeout()
         {
-            // Overwrites the previous canceller without cancelling it, so two quick connect
-            // attempts leave the older timer still armed.
+            // The previous attempt's timer is cancelled, so only the latest attempt can time out.
+            ClearConnectionTimeout();
             connectTimeoutCanceller = scheduler.RunAfterMillis(ConnectTimeoutMillis, appWorker, delegate
             {
                 logger.Info("Server hasn't acknowledged our connection after {0} millis; Disconnecting.", ConnectTimeoutMillis);

@@ -100,10 +100,14 @@ namespace VirtualPuck.Application
 
         private void Tick(object obj, ElapsedEventArgs e)
         {
-            // Timer ticks run on thread pool threads and can overlap when a send is slow.
-            if (SampleMouse())
+            // Timer ticks run on thread pool threads and can overlap when a send is slow, so they
+            // take turns with the sample.
+            lock (this)
             {
-                TransmitMouse();
+                if (SampleMouse())
+                {
+                    TransmitMouse();
+                }
             }
         }
 
@@ -116,7 +120,7 @@ namespace VirtualPuck.Application
                 {
                     timer.Dispose();
                     mouseInfo.Dispose();
-                    client.Close();
+                    client?.Close();
                 }
 
                 disposedValue = true;

@@ -132,7 +132,7 @@ namespace VirtualPuck.Application
 
         /// <summary>
         /// With becauseClicked, popups that disallow click dismissal stay open. Without a hide
-        /// animation the popup window is not closed here, only released.
+        /// animation the popup window is closed at once.
         /// </summary>
         public void CloseAndRemoveCurrentPopup(bool becauseClicked = false)
         {
@@ -160,6 +160,10 @@ namespace VirtualPuck.Application
                     clonedHideAnimation.Completed += eventHandler;
 
                     clonedHideAnimation.Begin();
+                }
+                else
+                {
+                    closingPopup.Close();
                 }
                 //= END ANIMATION CODE =
             }

@@ -462,9 +462,9 @@ namespace VirtualPuck.Config
                     Registry.CurrentUser.OpenSubKey(VPSubKeyName, true);
                 if (vpKey == null)
                 {
-                    // CreateSubKey's result is dropped and the key is reopened for writing, so
+                    // CreateSubKey's handle is closed and the key is reopened for writing, so
                     // both paths return the same kind of handle.
-                    Registry.CurrentUser.CreateSubKey(VPSubKeyName);
+                    Registry.CurrentUser.CreateSubKey(VPSubKeyName).Close();
 
                     vpKey =
                         Registry.CurrentUser.OpenSubKey(VPSubKeyName, true);
@@ -534,9 +534,8 @@ namespace VirtualPuck.Config
             {
                 try
                 {
-                    // Parses with the current culture, so "0.5" may fail under a culture that uses
-                    // a decimal comma, and -1 is returned.
-                    value = double.Parse(stringValue);
+                    // Parses with the invariant culture, so "0.5" is a half under every culture.
+                    value = double.Parse(stringValue, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {

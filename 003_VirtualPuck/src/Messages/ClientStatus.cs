@@ -24,8 +24,7 @@ namespace VirtualPuck.Messages
 
         public override string ToString()
         {
-            // An array formats as its type name, not its contents.
-            return string.Format("number_of_screens: {0}, screen_offset: {1}, sharing_to_screens: {2}, code: {3}, message_type: {4}, client_id: {5}", number_of_screens, screen_offset, sharing_to_screens, code, message_type, client_id);
+            return string.Format("number_of_screens: {0}, screen_offset: {1}, sharing_to_screens: {2}, code: {3}, message_type: {4}, client_id: {5}", number_of_screens, screen_offset, sharing_to_screens == null ? null : string.Join(",", sharing_to_screens), code, message_type, client_id);
         }
 
         protected bool Equals(ClientStatus other)
@@ -48,9 +47,9 @@ namespace VirtualPuck.Messages
             unchecked
             {
                 var hashCode = number_of_screens;
-                // The array hashes by reference while equality goes by content, so equal objects
-                // can hash differently. screen_offset and server_name are not hashed.
-                hashCode = (hashCode*397) ^ (sharing_to_screens != null ? sharing_to_screens.GetHashCode() : 0);
+                // Only the array's length is hashed, as equality goes by content. screen_offset and
+                // server_name are not hashed.
+                hashCode = (hashCode*397) ^ (sharing_to_screens != null ? sharing_to_screens.Length : 0);
                 hashCode = (hashCode*397) ^ (code != null ? code.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ (message_type != null ? message_type.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ (client_id != null ? client_id.GetHashCode() : 0);

@@ -1,3 +1,4 @@
+using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
 using VirtualPuck.Utils;
 using VirtualPuck.ViewModel;
@@ -24,9 +25,9 @@ namespace VirtualPuck.Messages
 
         protected bool Equals(ConfirmConnection other)
         {
-            // Array Equals compares references, and client_id is not compared here although the
-            // hash includes it.
-            return string.Equals(message_type, other.message_type) && Equals(available_features, other.available_features);
+            // The feature arrays compare by content. Both null counts as equal.
+            return string.Equals(message_type, other.message_type) && string.Equals(client_id, other.client_id)
+                   && (available_features == other.available_features || (available_features != null && other.available_features != null && available_features.SequenceEqual(other.available_features)));
         }
 
         public override bool Equals(object obj)
@@ -43,7 +44,7 @@ namespace VirtualPuck.Messages
             {
                 int hashCode = (message_type != null ? message_type.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ (client_id != null ? client_id.GetHashCode() : 0);
-                hashCode = (hashCode*397) ^ (available_features != null ? available_features.GetHashCode() : 0);
+                hashCode = (hashCode*397) ^ (available_features != null ? available_features.Length : 0);
                 return hashCode;
             }
         }

@@ -22,10 +22,10 @@ namespace VirtualPuck.Messages
 
         protected bool Equals(ServerList other)
         {
-            // SequenceEqual throws when servers is null, and compares dictionaries by reference,
-            // not by their contents.
+            // Both null counts as equal; the dictionaries compare by their entries.
             return string.Equals(message_type, other.message_type) && string.Equals(client_id, other.client_id)
-                   && servers.SequenceEqual(other.servers);
+                   && (servers == other.servers || (servers != null && other.servers != null && servers.Length == other.servers.Length
+                       && servers.Zip(other.servers, (a, b) => a.Count == b.Count && !a.Except(b).Any()).All(same => same)));
         }
 
         public override bool Equals(object obj)
@@ -42,9 +42,8 @@ namespace VirtualPuck.Messages
             {
                 int hashCode = (message_type != null ? message_type.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ (client_id != null ? client_id.GetHashCode() : 0);
-                // The array's reference hash is used, so equal contents in different arrays may
-                // hash differently.
-                hashCode = (hashCode*397) ^ (servers != null ? servers.GetHashCode() : 0);
+                // Only the number of servers is hashed, so equal contents hash alike.
+                hashCode = (hashCode*397) ^ (servers != null ? servers.Length : 0);
                 return hashCode;
             }
         }

@@ -30,6 +30,7 @@ namespace VirtualPuck.Model
 		private List<System.Action<string>> messageStringHandlers;
 
 		private bool keepPolling;
+		private readonly object commandPushLock = new object();
 		
 		public ServerConnection(string address, int port)
 		{
@@ -71,9 +72,12 @@ namespace VirtualPuck.Model
 
 		private void SendInternalCommand(string command)
 		{
-			// Once the polling thread has exited and nulled the push socket, sends and stops are
-			// silently dropped.
-			commandPushSocket?.Send(command, ENCODING);
+			// The push socket is not thread-safe, so callers take turns with each other and with its
+			// disposal. Once the polling thread has nulled it, sends and stops are silently dropped.
+			lock (commandPushLock)
+			{
+				commandPushSocket?.Send(command, ENCODING);
+			}
 		}
 		
 		private void Connect()
@@ -122,8 +126,11 @@ namespace VirtualPuck.Model
 			// disposing the context waits for its sockets to close.
 			commandPullSocket.Dispose();
 			commandPullSocket = null;
-			commandPushSocket.Dispose();
-			commandPushSocket = null;
+			lock (commandPushLock)
+			{
+				commandPushSocket.Dispose();
+				commandPushSocket = null;
+			}
 			serverSocket.Dispose();
 			serverSocket = null;
 
@@ -191,9 +198,12 @@ namespace VirtualPuck.Model
 				if (disposing)
 				{
 					// The poller is null until Start has been called, and then the queue is left
-					// undisposed as well.
+					// undisposed as well. A started connection is stopped, and its polling thread,
+					// which releases the sockets and the context, is awaited first.
 					if (poller != null)
 					{
+						Stop();
+						thread.Join();
 						poller.Dispose();
 						outboundMessageStrings.Dispose();
 					}

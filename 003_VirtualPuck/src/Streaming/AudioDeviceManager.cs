@@ -190,9 +190,22 @@ namespace VirtualPuck.Streaming
 
         private void DeviceProcessTimer_Tick(object sender)
         {
-            // The tick writes without deviceProcessLock, so a poke can land between a command and
-            // its reply.
-            deviceProcess.StandardInput.WriteLine("poke");
+            // The poke takes turns with commands under deviceProcessLock and, like them, is skipped
+            // once the helper has exited; a failure is logged, as it would end the program here.
+            try
+            {
+                lock (deviceProcessLock)
+                {
+                    if (!deviceProcess.HasExited)
+                    {
+                        deviceProcess.StandardInput.WriteLine("poke");
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                logger.ErrorException("Error poking device switcher", e);
+            }
         }
 
         public void Dispose()

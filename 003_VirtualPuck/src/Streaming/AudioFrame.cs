@@ -18,9 +18,11 @@ namespace VirtualPuck.Streaming
             stream = new MemoryStream(new byte[size], 0, size, true, true);
         }
         public AudioFrame CloneFrame() {
-            // Shallow copy: the clone shares the same MemoryStream and byte array, so writing or
-            // disposing one affects the other.
-            return (AudioFrame)MemberwiseClone();
+            // The clone gets its own copy of the bytes, so the writer can refill this frame's
+            // slot while the clone is being sent.
+            AudioFrame clone = (AudioFrame)MemberwiseClone();
+            clone.stream = new MemoryStream(stream.ToArray(), 0, stream.Capacity, true, true);
+            return clone;
         }
         public void Reset()
         {

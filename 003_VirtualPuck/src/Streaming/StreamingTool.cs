@@ -112,10 +112,13 @@ namespace VirtualPuck.Streaming
 			// request the server to some endpoint
 			int setupRequestResult  = screenCaptureStreamer.PrepareToStreamContent(endpoint, streamingConfig);
 
-			// On a negative result both flags are reset so a later call can try again.
+			// On a negative result both flags are reset so a later call can try again, and the
+			// unused audio capture is released.
 			if (setupRequestResult < 0)
 			{
 				logger.Debug("Unable to prepare to stream content!");
+				audioCapture?.Dispose();
+				audioCapture = null;
 				ShouldKeepRunning = false;
 				SetStreamingInactive();
 				return;
@@ -209,7 +212,7 @@ namespace VirtualPuck.Streaming
 						// next deadline is pulled back by about 3 ms so the loop can recover.
 						if (timing.CaptureDuration > maxCaptureDuration)
 						{
-							timing.Finish += frameSkipDuration;
+							timing.Finish -= frameSkipDuration;
 							delayedVideoFrameCount++;
 							Thread.Yield();
 						}

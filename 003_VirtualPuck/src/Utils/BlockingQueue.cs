@@ -13,13 +13,12 @@ namespace VirtualPuck.Utils
         private bool disposedValue;
 
         public void Enqueue(T item) {
+            // Set inside the lock, so a Dequeue that empties the queue cannot reset the event
+            // after this item's Set.
             lock (lockObject) {
                 queue.Add(item);
+                wait.Set();
             }
-
-            // Set outside the lock; a Dequeue reset in between can leave a newly added item
-            // waiting for the next Set.
-            wait.Set();
         }
 
         /// <summary>
@@ -30,9 +29,8 @@ namespace VirtualPuck.Utils
             lock (lockObject)
             {
                 queue.Insert(0, item);
+                wait.Set();
             }
-
-            wait.Set();
         }
 
         /// <summary>

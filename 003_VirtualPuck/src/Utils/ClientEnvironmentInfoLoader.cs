@@ -21,9 +21,9 @@ namespace VirtualPuck.Utils
             mo = GetManagementInfo("Win32_ComputerSystem", "Manufacturer", "Model", "TotalPhysicalMemory");
             info.ComputerManufacturer = (string)mo["Manufacturer"];
             info.ComputerModel = (string)mo["Model"];
-            // Bytes are divided by 1024*1000*1000; for example 17,179,869,184 bytes becomes 16 GB,
+            // Bytes are divided by 1024*1024*1024; for example 17,179,869,184 bytes becomes 16 GB,
             // with the remainder dropped.
-            info.ComputerMemory = ((ulong)mo["TotalPhysicalMemory"] / 1024 / 1000 / 1000) + " GB";
+            info.ComputerMemory = ((ulong)mo["TotalPhysicalMemory"] / 1024 / 1024 / 1024) + " GB";
 
             mo = GetManagementInfo("Win32_Processor", "Name");
             info.CPUName = (string)mo["Name"];
@@ -31,9 +31,8 @@ namespace VirtualPuck.Utils
             mo = GetManagementInfo("Win32_VideoController", "Description");
             info.VideoControllerName = (string)mo["Description"];
 
-            // Width is the primary screen width, but height is the full height, which excludes the
-            // taskbar.
-            info.ScreenResolution = SystemParameters.PrimaryScreenWidth + "x" + SystemParameters.FullPrimaryScreenHeight;
+            // The primary screen's full width and height, taskbar included.
+            info.ScreenResolution = SystemParameters.PrimaryScreenWidth + "x" + SystemParameters.PrimaryScreenHeight;
 
             return info;
         }
@@ -43,9 +42,13 @@ namespace VirtualPuck.Utils
             string keysText = string.Join(",", keys);
             string query = String.Format("SELECT {0} FROM {1}",keysText, moName);
 
-            // First throws when the query returns nothing. The searcher and its results are not
-            // disposed here.
-            return new ManagementObjectSearcher(query).Get().Cast<ManagementObject>().First();
+            // First throws when the query returns nothing. The searcher and its results are
+            // disposed here; the returned object stays usable.
+            using (var searcher = new ManagementObjectSearcher(query))
+            using (var results = searcher.Get())
+            {
+                return results.Cast<ManagementObject>().First();
+            }
         }
 
     }

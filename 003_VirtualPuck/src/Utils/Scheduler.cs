@@ -64,12 +64,16 @@ namespace VirtualPuck.Utils
 			
 			CanExecute = false;
 			
-			// regardless, the timer only needs to fire once.
-			if (timer != null)
+			// regardless, the timer only needs to fire once. The timer thread and Cancel may both
+			// get here, so they take turns.
+			lock (this)
 			{
-				timer.Enabled = false;
-				timer.Dispose();
-				timer = null;
+				if (timer != null)
+				{
+					timer.Enabled = false;
+					timer.Dispose();
+					timer = null;
+				}
 			}
 		}
 		

@@ -63,10 +63,10 @@ namespace VirtualPuck.ViewModel
             get 
             { 
                 // A new BitmapImage is created on every get. The relative path is resolved against
-                // the application's base location.
+                // the application's base location. Without audio there is no image.
                 return _audioEnabled 
                     ? new BitmapImage(new System.Uri(@"Skins\resources\audio-icon.png", System.UriKind.Relative)) 
-                    : new BitmapImage(new System.Uri("", System.UriKind.Relative)); 
+                    : null; 
             }
         }
 

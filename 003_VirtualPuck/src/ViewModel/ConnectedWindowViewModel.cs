@@ -59,9 +59,10 @@ namespace VirtualPuck.ViewModel
 		public void OnConnected()
 		{
 			ConnectedDelayActive = true;
-			// A new handler is added on each call. Calling OnConnected twice makes each later
-			// Elapsed run every handler added so far.
-			connectedTimer.Elapsed += delegate { ConnectedDelayActive = false; };
+			// Each handler removes itself when it runs, so handlers do not pile up over connects.
+			ElapsedEventHandler onElapsed = null;
+			onElapsed = delegate { connectedTimer.Elapsed -= onElapsed; ConnectedDelayActive = false; };
+			connectedTimer.Elapsed += onElapsed;
 			connectedTimer.Start();
 		}
 
@@ -111,11 +112,12 @@ namespace VirtualPuck.ViewModel
 				else
 				{
 					mouseOverMenuTimer.Start();
-					// A handler is subscribed on every leave and never removed. Each one captures
-					// the value false and posts to the UI thread, so all of them run on later
-					// Elapsed events.
-					mouseOverMenuTimer.Elapsed += delegate
+					// A handler is subscribed on every leave and removes itself when it runs. It
+					// captures the value false and posts to the UI thread.
+					ElapsedEventHandler onElapsed = null;
+					onElapsed = delegate
 					{
+						mouseOverMenuTimer.Elapsed -= onElapsed;
 						DispatcherHelper.CheckBeginInvokeOnUI(() =>
 						{
 							_isMouseOverMenu = value;
@@ -123,6 +125,7 @@ namespace VirtualPuck.ViewModel
 							DisconnectAndQuitPopupVisible = _isMouseOverStatus || _isMouseOverMenu;
 						});
 					};
+					mouseOverMenuTimer.Elapsed += onElapsed;
 				}
 			}
 		}
@@ -142,8 +145,10 @@ namespace VirtualPuck.ViewModel
 				else
 				{
 					mouseOverStatusTimer.Start();
-					mouseOverStatusTimer.Elapsed += delegate
+					ElapsedEventHandler onElapsed = null;
+					onElapsed = delegate
 					{
+						mouseOverStatusTimer.Elapsed -= onElapsed;
 						DispatcherHelper.CheckBeginInvokeOnUI(() =>
 						{
 							_isMouseOverStatus = value;
@@ -151,6 +156,7 @@ namespace VirtualPuck.ViewModel
 							DisconnectAndQuitPopupVisible = _isMouseOverStatus || _isMouseOverMenu;
 						});
 					};
+					mouseOverStatusTimer.Elapsed += onElapsed;
 				}
 			}
 		}

@@ -1083,9 +1083,9 @@ namespace VirtualPuck.ViewModel
                 switch (CurrentRegion)
                 {
                     case Region.Left:
-                        return "Left";
-                    case Region.Right:
                         return "Right";
+                    case Region.Right:
+                        return "Left";
                     case Region.Bottom:
                         return "Top";
                     case Region.Top:

@@ -284,6 +284,9 @@ namespace VirtualPuck.Application.Data {
             if (NumberOfScreensChanged != null) {
                 NumberOfScreensChanged(screenStatus.NumberOfScreens);
             }
+            if (ScreenOffsetChanged != null) {
+                ScreenOffsetChanged(screenStatus.ScreenOffset);
+            }
             if (CurrentCodeChanged != null) {
                 CurrentCodeChanged(code);
             }

@@ -113,13 +113,12 @@ namespace VirtualPuck.Application.Data {
 
         public override int GetHashCode() {
             unchecked {
-                // HashSet.GetHashCode is reference based, so equal statuses can produce different
-                // hash codes.
+                // Only the set sizes are hashed, as equality compares the sets' contents.
                 var hashCode = (anticipatedShares != null
-                    ? anticipatedShares.GetHashCode() : 0);
+                    ? anticipatedShares.Count : 0);
                 hashCode = (hashCode * 397) ^ NumberOfScreens;
                 hashCode = (hashCode * 397) ^ (ScreensSharedTo != null
-                    ? ScreensSharedTo.GetHashCode() : 0);
+                    ? ScreensSharedTo.Count : 0);
                 return hashCode;
             }
         }
