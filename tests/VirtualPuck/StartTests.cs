@@ -40,8 +40,10 @@ namespace VirtualPuck.Tests.VirtualPuck
         public void AKeyFrameSettingReadsTheSameUnderADecimalCommaCulture()
         {
             var program = new Program(sim: true);
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\\__testing__VirtualPuck")
-                .SetValue(WindowsRegistryConfigStore.StreamingKeyFrameSecondsKey, "0.5");
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\\__testing__VirtualPuck"))
+            {
+                key.SetValue(WindowsRegistryConfigStore.StreamingKeyFrameSecondsKey, "0.5");
+            }
             var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             try
