@@ -174,7 +174,7 @@ internal static unsafe class Module1
     }
 
     /// <summary>std::string::assign(source, pos, count) on the 28-byte buffer layout.</summary>
-    public static std.StringBuffer* ry(std.StringBuffer* target, std.StringBuffer* source, uint pos, uint count)
+    public static std.StringBuffer* assign(std.StringBuffer* target, std.StringBuffer* source, uint pos, uint count)
     {
         *target = *source;
         return target;

@@ -17,7 +17,7 @@ namespace std
             *((int*) ((byte*) target + 20)) = 7;
             *((int*) ((byte*) target + 0x10)) = 0;
             *((short*) target) = 0;
-            Module1.ry(target, source, 0, uint.MaxValue);
+            Module1.assign(target, source, 0, uint.MaxValue);
         }
 
         public static unsafe void Release(StringBuffer* buffer)
