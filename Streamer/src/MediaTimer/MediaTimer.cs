@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using Streamer;
 
 namespace MediaTimer
@@ -48,16 +47,14 @@ namespace MediaTimer
         public void StopTimer() {
             unsafe
             {
-                void* timeQueueHandleLocal = this.timerQueueHandle;
                 // Does nothing unless both the queue and the timer handle are set.
-                if (timeQueueHandleLocal != null)
+                if (timerQueueHandle != null)
                 {
-                    void* timerHandleLocal = this.timerHandle;
-                    if (timerHandleLocal != null)
+                    if (timerHandle != null)
                     {
 
                         // cancel async callback
-                        Module1.DeleteTimerQueueTimer(timeQueueHandleLocal, timerHandleLocal, -1);
+                        Module1.DeleteTimerQueueTimer(timerQueueHandle, timerHandle, -1);
 
                         //await block for timer to complete all queued callbacks
                         Module1.DeleteTimerQueueEx(timerQueueHandle, -1);
@@ -69,7 +66,7 @@ namespace MediaTimer
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             StopTimer();
             EndResolution();

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 namespace MouseInfo
 {
@@ -68,7 +67,7 @@ namespace MouseInfo
         /// The native block is freed only on the disposing path; finalization does not free it. The
         /// pointer is cleared, so a second Dispose frees nothing.
         /// </summary>
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual unsafe void Dispose(bool disposing)
         {
             if (disposing)
             {

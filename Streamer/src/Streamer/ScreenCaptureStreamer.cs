@@ -110,8 +110,7 @@ namespace Streamer
 
                 // The counter object is passed so native capture can read the audio latency and
                 // increment.
-                int result = Module1.SSC_CaptureScreen(_videoCaptureState, _outputState, _framePtsCounter, _logger);
-                return result;
+                return Module1.SSC_CaptureScreen(_videoCaptureState, _outputState, _framePtsCounter, _logger);
             }
         }
 
@@ -130,9 +129,7 @@ namespace Streamer
                     return -3;
                 }
 
-                int encodeResult = Module1.SSC_EncodeAndSendVideoFrame(_videoCaptureState, _outputState, _logger);
-
-                return encodeResult;
+                return Module1.SSC_EncodeAndSendVideoFrame(_videoCaptureState, _outputState, _logger);
             }
         }
 
@@ -158,9 +155,7 @@ namespace Streamer
                     return -3;
                 }
 
-                int encodeResult = Module1.SSC_EncodeAndSendAudioFrame(_videoCaptureState, _outputState, _logger, data, length, pts);
-
-                return encodeResult;
+                return Module1.SSC_EncodeAndSendAudioFrame(_videoCaptureState, _outputState, _logger, data, length, pts);
             }
         }
 
