@@ -23,10 +23,10 @@ namespace AudioDriverSwitcher
 
                 // The global mutex allows one instance per machine across sessions. A second
                 // instance returns -1 without touching devices.
-                using (var appName =
+                using (var instanceMutex =
                     new Mutex(false, @"Global\Fenvalor Virtual PUCK AudioDriverSwitcher"))
                 {
-                    if (!appName.WaitOne(0, false))
+                    if (!instanceMutex.WaitOne(0, false))
                     {
                         logger.Info("Instance already running");
                         retval = -1;
