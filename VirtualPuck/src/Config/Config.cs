@@ -192,15 +192,15 @@ namespace VirtualPuck.Config
             Initialize();
         }
 
-        public virtual void SetConnectedWindowRegion(Region flag)
+        public virtual void SetConnectedWindowRegion(Region region)
         {
-            windowsRegistryConfigStore.SetConnectedWindowRegion(flag);
+            windowsRegistryConfigStore.SetConnectedWindowRegion(region);
             Initialize();
         }
 
-        public virtual void SetConnectedWindowPosition(double flag)
+        public virtual void SetConnectedWindowPosition(double position)
         {
-            windowsRegistryConfigStore.SetConnectedWindowPosition(flag);
+            windowsRegistryConfigStore.SetConnectedWindowPosition(position);
             Initialize();
         }
     }

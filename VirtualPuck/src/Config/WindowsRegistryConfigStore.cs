@@ -76,9 +76,9 @@ namespace VirtualPuck.Config
         public virtual string GetVPRegistryHost()
         {
             RegistryKey vpKey = VirtualPuckKey;
-            string vpClientId = (string)vpKey.GetValue(VPRegistryHostKey);
+            string vpRegistryHost = (string)vpKey.GetValue(VPRegistryHostKey);
             vpKey.Close();
-            return vpClientId;
+            return vpRegistryHost;
         }
 
         public virtual void SetVPRegistryHost(string value)

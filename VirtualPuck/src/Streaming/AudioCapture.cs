@@ -67,9 +67,8 @@ namespace VirtualPuck.Streaming
 
             int channels = wave.Channels;
             int samplingRate = wave.SampleRate;
-            // Despite the variable name this holds bits; AudioFormat divides it by 8.
-            int bytesPerSample = wave.BitsPerSample;
-            this.format = new AudioFormat(samplingRate, channels, bytesPerSample, floatingPoint);
+            int bitsPerSample = wave.BitsPerSample;
+            this.format = new AudioFormat(samplingRate, channels, bitsPerSample, floatingPoint);
 
             // Sized for two seconds of audio, e.g. 48000 Hz x 2 channels x 4 bytes = 384000 B/s,
             // giving 768000 bytes per read.

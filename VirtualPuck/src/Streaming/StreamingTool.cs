@@ -353,19 +353,19 @@ namespace VirtualPuck.Streaming
 				// start thread here to allow audio output while app is open but screen output is off, we don't want to close and reopen the thread every time we start and stop sharing
 				audioTransmitThread = new Thread(() =>
 				{
-					bool sendAudioSucceeded = false;
+					bool sendAudioFailed = false;
 					// A nonzero result from SendAudioFrames ends the loop; the 500 ms wait timeout
 					// lets the thread notice a stop request.
-					while (!sendAudioSucceeded && ShouldKeepRunning)
+					while (!sendAudioFailed && ShouldKeepRunning)
 					{
 							if (audioCapture.Buffer.WaitForFrameCaptured(out _, 500))
 							{
 								try
 								{
-									int resultadoAudio = SendAudioFrames();
+									int audioResult = SendAudioFrames();
 
-									if (resultadoAudio != 0)
-										sendAudioSucceeded = true;
+									if (audioResult != 0)
+										sendAudioFailed = true;
 								}
 
 								catch (Exception e)
@@ -376,7 +376,7 @@ namespace VirtualPuck.Streaming
 
 
 					}
-					if (sendAudioSucceeded)
+					if (sendAudioFailed)
 					{
 						logger.Debug("Audio transmit thread aborting due to an error sending a packet! ({0})", Thread.CurrentThread.Name);
 					}

@@ -398,9 +398,8 @@ namespace VirtualPuck.Utils
 
         private Region DetermineCurrentRegion()
         {
-            // Despite the name, this is the window's top-left corner, not its centre.
-            var windowCenterPt = new Point(window.Left, window.Top);
-            if (this.IsInDeadZone(windowCenterPt))
+            var windowTopLeftPt = new Point(window.Left, window.Top);
+            if (this.IsInDeadZone(windowTopLeftPt))
             {
                 return Region.None;
             }
@@ -431,8 +430,8 @@ namespace VirtualPuck.Utils
                 overlay.DeclineLine.Visibility = Visibility.Visible;
             }
 
-            var isPointAboveIncline = this.IsPointAboveLine(windowCenterPt, lineIncline);
-            var isPointAboveDecline = this.IsPointAboveLine(windowCenterPt, lineDecline);
+            var isPointAboveIncline = this.IsPointAboveLine(windowTopLeftPt, lineIncline);
+            var isPointAboveDecline = this.IsPointAboveLine(windowTopLeftPt, lineDecline);
             if (isPointAboveDecline)
             {
                 if (!isPointAboveIncline)
