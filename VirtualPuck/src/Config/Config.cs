@@ -264,8 +264,7 @@ namespace VirtualPuck.Config
         {
             try {
                 string contents = File.ReadAllText(path);
-                ConfigStruct config = JsonConvert.DeserializeObject<ConfigStruct>(contents);
-                return config;
+                return JsonConvert.DeserializeObject<ConfigStruct>(contents);
             } catch(Exception e) {
                 logger.ErrorException("Failed to load config from file", e);
                 return null;

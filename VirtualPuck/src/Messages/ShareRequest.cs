@@ -23,8 +23,7 @@ namespace VirtualPuck.Messages
         /// </summary>
         protected bool Equals(ShareRequest other)
         {
-            bool same = string.Equals(message_type, other.message_type) && string.Equals(client_id, other.client_id) && screen == other.screen;
-            return same;
+            return string.Equals(message_type, other.message_type) && string.Equals(client_id, other.client_id) && screen == other.screen;
         }
 
         public override bool Equals(object obj)

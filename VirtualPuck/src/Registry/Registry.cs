@@ -37,14 +37,13 @@ namespace VirtualPuck.Registry
             var s = response as ServerLocation;
             if (s != null) {
                 // The code in the result comes from the reply, not from the request.
-                ServerConnectionInfo info = new ServerConnectionInfo {
+                return new ServerConnectionInfo {
                     Code = new Code {
                         Value = s.code
                     },
                     Host = s.host,
                     Port = s.port
                 };
-                return info;
             }
             throw new InvalidCodeException(code.Value);
         }

@@ -28,7 +28,7 @@ namespace VirtualPuck.Utils
             if (aspectRatio <= sixteenNineRatio)
             {
                 int resultHeight = 1080;
-                double scale = ((double) resultHeight) / screenHeight;
+                double scale = resultHeight / screenHeight;
                 int resultWidth = (int) (screenWidth * scale);
 
                 return NewEvenRect(resultWidth, resultHeight);
@@ -38,7 +38,7 @@ namespace VirtualPuck.Utils
                 // Wider than 16:9 fixes the width at 1920. 3440x1440 gives 1920x803, evened to
                 // 1920x802.
                 int resultWidth = 1920;
-                double scale = ((double)resultWidth) / screenWidth;
+                double scale = resultWidth / screenWidth;
                 int resultHeight = (int)(screenHeight * scale);
 
                 return NewEvenRect(resultWidth, resultHeight);

@@ -380,8 +380,7 @@ namespace VirtualPuck.ViewModel
 		{
 			// Submission also needs a CodeSubmitted subscriber, because Submit invokes the event
 			// without a null check.
-			var isValid = !this.Connecting && this._codeString.Length == 4 && this.CodeSubmitted != null;
-			return isValid;
+			return !this.Connecting && this._codeString.Length == 4 && this.CodeSubmitted != null;
 		}
 	
 		public void Submit()
