@@ -116,7 +116,7 @@ namespace VirtualPuck.Streaming
 
                 if (inBufferStream.Position == inBufferStream.Capacity)
                 {
-                    // increase wrpPtr
+                    // increase inBufferIndex
                     ++inBufferIndex;
 
                     // The sequence number queued is frameIndex, which restarts at 0 after Flush,

@@ -101,8 +101,8 @@ namespace VirtualPuck.Streaming
 				// and 4 bytes per sample are used so the streamer can still be prepared.
 				if (streamingConfig.capturedSamplingRate == 0)
 				{
-					streamingConfig.capturedSamplingRate = 48000;
-					streamingConfig.capturedChannels = 2;
+					streamingConfig.capturedSamplingRate = StreamingConfigBuilder.DefaultAudioSamplingRate;
+					streamingConfig.capturedChannels = StreamingConfigBuilder.DefaultAudioChannelCount;
 					streamingConfig.capturedBytesPerSample = 4;
 				}
 			}
@@ -268,7 +268,7 @@ namespace VirtualPuck.Streaming
 
 					if (result < 0)
 					{
-						logger.Warn("StreamingTool FAIL: DoCaptureStreamer returned {0} < 0, exiting early.", result);
+						logger.Warn("StreamingTool FAIL: DoCaptureScreen returned {0} < 0, exiting early.", result);
 						ShouldKeepRunning = false;
 					}
 				}

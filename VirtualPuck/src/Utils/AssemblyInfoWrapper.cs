@@ -15,7 +15,7 @@ namespace VirtualPuck.Utils
     public class AssemblyInfoWrapper
     {
         /// <summary>
-        /// >Gets a formatted string of the launcherVersion number
+        /// Gets the version number as a string
         /// </summary>
         public virtual string GetApplicationVersionString()
         {
