@@ -29,7 +29,7 @@ namespace MediaTimer
             if (0 != actualResolution) {
                 // Must receive the same value that was passed to the matching timeBeginPeriod
                 // call.
-                Module1.timeEndPeriod(actualResolution);
+                NativeMethods.timeEndPeriod(actualResolution);
                 actualResolution = 0;
             }
         }
@@ -54,10 +54,10 @@ namespace MediaTimer
                     {
 
                         // cancel async callback
-                        Module1.DeleteTimerQueueTimer(timerQueueHandle, timerHandle, -1);
+                        NativeMethods.DeleteTimerQueueTimer(timerQueueHandle, timerHandle, -1);
 
                         //await block for timer to complete all queued callbacks
-                        Module1.DeleteTimerQueueEx(timerQueueHandle, -1);
+                        NativeMethods.DeleteTimerQueueEx(timerQueueHandle, -1);
 
                         timerQueueHandle = null;
                         timerHandle = null;

@@ -36,7 +36,7 @@ namespace MouseInfo
 
         public unsafe MouseInfoProvider()
         {
-            info = (tagCURSORINFO*)Module1.malloc((uint)sizeof(tagCURSORINFO));
+            info = (tagCURSORINFO*)NativeMethods.malloc((uint)sizeof(tagCURSORINFO));
             info->cbSize = (uint)sizeof(tagCURSORINFO);
         }
 
@@ -45,11 +45,11 @@ namespace MouseInfo
         /// </summary>
         public unsafe CursorIconType GetCursorIconType()
         {
-            if (Module1.GetCursorInfo(info) == 0)
+            if (NativeMethods.GetCursorInfo(info) == 0)
                 return CursorIconType.Other;
             for (int i = 0; i < CursorIds.Length; i++)
             {
-                if (info->hCursor == Module1.LoadCursor(IntPtr.Zero, CursorIds[i]))
+                if (info->hCursor == NativeMethods.LoadCursor(IntPtr.Zero, CursorIds[i]))
                     return (CursorIconType)i;
             }
             return CursorIconType.Other;
@@ -60,7 +60,7 @@ namespace MouseInfo
         /// </summary>
         unsafe private void ReleaseInfo()
         {
-            Module1.free(info);
+            NativeMethods.free(info);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace MouseInfo
         {
             if (disposing)
             {
-                Module1.free(info);
+                NativeMethods.free(info);
                 info = null;
             }
         }

@@ -48,7 +48,7 @@ namespace Streamer
 
         public void InitializeAV()
         {
-            Module1.SSC_Initialize(_logger);
+            NativeMethods.SSC_Initialize(_logger);
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace Streamer
             {
                 VideoCaptureState* videoCaptureState;
                 OutputState* outputState;
-                int result = Module1.SSC_PrepareToStreamContent((sbyte*)_convertedEndpointString,
+                int result = NativeMethods.SSC_PrepareToStreamContent((sbyte*)_convertedEndpointString,
                     (sbyte*)_convertedProfileLogString, _transportVersion, config,
                     &videoCaptureState, &outputState, _logger);
                 if (result < 0)
@@ -110,7 +110,7 @@ namespace Streamer
 
                 // The counter object is passed so native capture can read the audio latency and
                 // increment.
-                return Module1.SSC_CaptureScreen(_videoCaptureState, _outputState, _framePtsCounter, _logger);
+                return NativeMethods.SSC_CaptureScreen(_videoCaptureState, _outputState, _framePtsCounter, _logger);
             }
         }
 
@@ -129,7 +129,7 @@ namespace Streamer
                     return -3;
                 }
 
-                return Module1.SSC_EncodeAndSendVideoFrame(_videoCaptureState, _outputState, _logger);
+                return NativeMethods.SSC_EncodeAndSendVideoFrame(_videoCaptureState, _outputState, _logger);
             }
         }
 
@@ -155,7 +155,7 @@ namespace Streamer
                     return -3;
                 }
 
-                return Module1.SSC_EncodeAndSendAudioFrame(_videoCaptureState, _outputState, _logger, data, length, pts);
+                return NativeMethods.SSC_EncodeAndSendAudioFrame(_videoCaptureState, _outputState, _logger, data, length, pts);
             }
         }
 
@@ -190,7 +190,7 @@ namespace Streamer
             {
                 if (_videoCaptureState != null && _outputState != null)
                 {
-                    Module1.SSC_ShutdownAndCleanUp(_videoCaptureState, _outputState, _logger);
+                    NativeMethods.SSC_ShutdownAndCleanUp(_videoCaptureState, _outputState, _logger);
                 }
             }
 

@@ -17,7 +17,7 @@ namespace std
             *((int*) ((byte*) target + 20)) = 7;
             *((int*) ((byte*) target + 0x10)) = 0;
             *((short*) target) = 0;
-            Module1.assign(target, source, 0, uint.MaxValue);
+            NativeMethods.assign(target, source, 0, uint.MaxValue);
         }
 
         public static unsafe void Release(StringBuffer* buffer)
@@ -26,7 +26,7 @@ namespace std
             // the buffer is reset to the same state InitializeFrom sets.
             if (8 <= ((uint) (*((int*) ((byte*) buffer + 20)))))
             {
-                Module1.@delete(*((int*) buffer));
+                NativeMethods.@delete(*((int*) buffer));
             }
             *((int*) ((byte*) buffer + 20)) = 7;
             *((int*) ((byte*) buffer + 0x10)) = 0;

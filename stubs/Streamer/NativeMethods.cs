@@ -48,7 +48,7 @@ internal struct tagCURSORINFO
     public tagPOINT ptScreenPos;
 }
 
-internal static unsafe class Module1
+internal static unsafe class NativeMethods
 {
     public const int IDC_ARROW = 32512;
     private const byte VideoRecord = 1;
