@@ -120,12 +120,12 @@ namespace Streamer
             {
                 if (_videoCaptureState == null)
                 {
-                    _logger.Error("VideoCaptureState is NULL, not calling SSC_EncodeAndSendFrame");
+                    _logger.Error("VideoCaptureState is NULL, not calling SSC_EncodeAndSendVideoFrame");
                     return -2;
                 }
                 if (_outputState == null)
                 {
-                    _logger.Error("OutputState is NULL, not calling SSC_EncodeAndSendFrame");
+                    _logger.Error("OutputState is NULL, not calling SSC_EncodeAndSendVideoFrame");
                     return -3;
                 }
 
